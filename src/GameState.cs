@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public enum GameState
+{
+    Title,
+    Options,
+    LevelLoad,
+    Spawning,
+    Playing,
+    Dead,
+    LevelComplete,
+    Paused,
+    GameOver
+}

@@ -137,8 +137,7 @@ public class CharacterCore : LevelAwareBehaviour {
 	}
 
 	/// <summary>
-	/// Only tile solidity decides the result; overlapping characters are checked but still give
-	/// false.
+	/// A solid tile or an overlapping character with collision on blocks the spot.
 	/// </summary>
 	public virtual bool BlockedAt(Vector2 v) {
 		Rect rect = HitBoxAt(v);
@@ -160,7 +159,7 @@ public class CharacterCore : LevelAwareBehaviour {
 				continue;
 			}
 			if(other.hitBox.Overlaps(rect)) {
-				return false;
+				return true;
 			}
 		}
 
@@ -271,9 +270,9 @@ public class CharacterCore : LevelAwareBehaviour {
 
 	public virtual void OnCharacterCollision(CharacterCore other) {
 		// Both parties must be infectious; only an infested one passes infestation to a healthy
-		// one.
-		if(isInfectious && isInfested && !other.isInfested && other.isInfectious) {
-			InfestationManager.Infest(other);
+		// one. Both sides of a contact get this call, and each infests itself.
+		if(other.isInfectious && other.isInfested && !isInfested && isInfectious) {
+			InfestationManager.Infest(this);
 		}
 	}
 

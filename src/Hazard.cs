@@ -94,9 +94,7 @@ public class Hazard : EnemyCore
                         if (o.x < 2)
                         {
                             o.y++;
-                            // Checks c.origin, not o, so the wrap to the next column only happens
-                            // when the starting origin was already near the bottom.
-                            if (c.origin.y >= TileMap.MAP_HEIGHT - 2)
+                            if (o.y >= TileMap.MAP_HEIGHT - 2)
                             {
                                 o.y--;
                                 o.x++;

@@ -73,8 +73,8 @@ public class SpriteAnimationManager : MonoBehaviour
 
     public void SetFrame(int frame)
     {
-        // Clamps a frame count into step, which is otherwise measured in milliseconds.
-        this.step = Mathf.Clamp(frame, 0, this.animations[this.currentAnimation].frames);
+        // Step is measured in milliseconds: the clamped frame times the frame length.
+        this.step = Mathf.Clamp(frame, 0, this.animations[this.currentAnimation].frames) * this.animations[this.currentAnimation].frameMS;
     }
 
     public void PlayOnce(int animation)

@@ -73,7 +73,7 @@ public static class Program {
 		string line;
 		while((line = System.Console.ReadLine()) != null && line.Trim() != "quit") {
 			string[] held = line.Split(' ', System.StringSplitOptions.RemoveEmptyEntries);
-			int n = 1;
+			int n;
 			if(held.Length > 0 && int.TryParse(held[0], out n)) {
 				held = held.Skip(1).ToArray();
 			} else {

@@ -157,7 +157,7 @@ namespace UnityEngine {
 				clone.gameObject = copy;
 				copy.components.Add(clone);
 			}
-			foreach(Transform child in transform.children.ToList()) {
+			foreach(Transform child in transform.children) {
 				child.gameObject.Copy(copy.transform);
 			}
 			return copy;

@@ -2,7 +2,6 @@
 // Nothing is drawn: GUI keeps the frame's draws for the host to read.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine {
 	public static class Time {

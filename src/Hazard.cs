@@ -86,18 +86,20 @@ public class Hazard : EnemyCore
 
                     // Find a valid destination for the character
                     var o = c.origin;
-                    // Shifts left, or down near the left edge, until the origin is clear. If no
-                    // clear tile is reached, this loop never exits.
+                    // Shifts left, then down near the left edge, then right along the bottom, until
+                    // the origin is clear. If no clear tile is reached, this loop never exits.
+                    var right = false;
                     while (c.BlockedAt(new Vector2(o.x, o.y - 0.3f)))
                     {
                         // If the Hazard spawned them where they can't be, send them somewhere valid
-                        if (o.x < 2)
+                        if (o.x < 2 || right)
                         {
                             o.y++;
                             if (o.y >= TileMap.MAP_HEIGHT - 2)
                             {
                                 o.y--;
                                 o.x++;
+                                right = true;
                             }
                         }
                         else

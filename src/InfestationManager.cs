@@ -83,9 +83,9 @@ public class InfestationManager : LevelAwareBehaviour
         if (!character.isInfested) return;
         InfestationManager.infestedChars.Remove(character);
         InfestationManager.cleanChars.Add(character);
-        // Removes the first ParticleSystem found among the children, taken to be the effect added
-        // by Infest.
-        Destroy(character.GetComponentInChildren<ParticleSystem>());
+        // Removes the object of the first ParticleSystem found among the children, taken to be the
+        // effect added by Infest.
+        Destroy(character.GetComponentInChildren<ParticleSystem>().gameObject);
         character.isInfested = false;
         // Cleaning the last infested character ends the game.
         if (InfestationManager.infestedChars.Count == 0)

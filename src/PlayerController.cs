@@ -346,7 +346,9 @@ public class PlayerController : CharacterCore {
 		for(int i = 0; i < 4; i++) {
 			// Each gauge gets charge minus its index, so charge 2.5 shows two full gauges, one
 			// half gauge and one empty gauge.
-			GameManager.DrawTexture(DrawGauge(chargeLevel - i), start - i * normSize, 0.002f, 0.05f, 0.05f);
+			Texture2D gauge = DrawGauge(chargeLevel - i);
+			GameManager.DrawTexture(gauge, start - i * normSize, 0.002f, 0.05f, 0.05f);
+			Destroy(gauge);
 		}
 
 		if(showRadar) {

@@ -82,6 +82,7 @@ public class PulseBehaviour : MonoBehaviour
         }
         if (age > 1.4f)
         {
+            Destroy(material);
             Destroy(this.gameObject);
         }
     }

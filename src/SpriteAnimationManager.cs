@@ -74,7 +74,7 @@ public class SpriteAnimationManager : MonoBehaviour
     public void SetFrame(int frame)
     {
         // Step is measured in milliseconds: the clamped frame times the frame length.
-        this.step = Mathf.Clamp(frame, 0, this.animations[this.currentAnimation].frames) * this.animations[this.currentAnimation].frameMS;
+        this.step = Mathf.Clamp(frame, 0, this.animations[this.currentAnimation].frames - 1) * this.animations[this.currentAnimation].frameMS;
     }
 
     public void PlayOnce(int animation)
@@ -176,9 +176,10 @@ public class SpriteAnimationManager : MonoBehaviour
                 if (v > maxLuma) maxLuma = v;
             }
         }
-        // If every opaque pixel has the same value, range is zero and the division below yields
-        // NaN or infinity. If no pixel has alpha of at least 0.1, minLuma stays 1 and maxLuma 0.
+        // If every opaque pixel has the same value, range is taken as 1 so they get the darkest
+        // colour. If no pixel has alpha of at least 0.1, minLuma stays 1 and maxLuma 0.
         float range = maxLuma - minLuma;
+        if (range == 0f) range = 1f;
 
         for (int row = 0; row < height; row++)
         {

@@ -146,6 +146,7 @@ public class GameTests {
 		Assert.Equal(cyan, gauges[0].GetPixel(40, 27));
 		Assert.Equal(dark, gauges[0].GetPixel(14, 27));
 		Assert.All(gauges.Skip(1), g => Assert.Equal(dark, g.GetPixel(40, 27)));
+		Assert.All(gauges, g => Assert.False(g));
 	}
 
 	[Fact]
@@ -225,6 +226,12 @@ public class GameTests {
 		Assert.True(Task.Run(() => Program.Frames(1)).Wait(10000));
 		Assert.True(c.origin.x > 1.5f);
 		Assert.True(c.origin.y < TileMap.MAP_HEIGHT - 2);
+		while(map.IsSolid(1, 127) || !map.IsSolid(2, 127) || new[] { 3, 4 }.Any(x => map.IsSolid(x, 126) || map.IsSolid(x, 127))) {
+			map.NewLevel();
+		}
+		c.origin = new Vector2(1.3f, 127.9f);
+		Assert.True(Task.Run(() => Program.Frames(1)).Wait(10000));
+		Assert.True(c.origin.x > 3.5f);
 	}
 
 	[Fact]
@@ -293,7 +300,10 @@ public class GameTests {
 		anims.Stop();
 		anims.SetFrame(2);
 		Run(2);
-		Assert.Equal(new[] { a[0], a[1], a[2], a[0], b[0], a[0], a[1], a[2], a[2] }, shown);
+		anims.SwitchAnimation("A", true);
+		anims.SetFrame(3);
+		Run(2);
+		Assert.Equal(new[] { a[0], a[1], a[2], a[0], b[0], a[0], a[1], a[2], a[2], a[2], a[0] }, shown);
 	}
 
 	[Fact]
@@ -303,8 +313,10 @@ public class GameTests {
 		for(int i = 0; i < 4; i++) {
 			texture.SetPixel(i, 0, pixels[i]);
 		}
+		Texture2D flat = new Texture2D(1, 1);
+		flat.SetPixel(0, 0, new Color(0.4f, 0.4f, 0.4f));
 		SpriteAnimationManager anims = new GameObject("Recolored").AddComponent<SpriteAnimationManager>();
-		anims.animations = new[] { new SpAnimation { sprites = new[] { Sprite.Create(texture, new Rect(0, 0, 4, 1), Vector2.zero, 16, 0, SpriteMeshType.FullRect, new Vector4()) } } };
+		anims.animations = new[] { new SpAnimation { sprites = new[] { texture, flat }.Select(t => Sprite.Create(t, new Rect(0, 0, t.width, 1), Vector2.zero, 16, 0, SpriteMeshType.FullRect, new Vector4())).ToArray() } };
 		anims.RecolorAll(new Color(0.5f, 0, 0), new Color(0, 0, 1));
 		Color[] result = Enumerable.Range(0, 4).Select(i => anims.animations[0].sprites[0].texture.GetPixel(i, 0)).ToArray();
 		Assert.Equal(new[] { 0.5f, 0, 0, 1 }, new[] { result[0].r, result[0].g, result[0].b, result[0].a }, new FloatNear());
@@ -312,6 +324,7 @@ public class GameTests {
 		Assert.Equal(0.5f, result[2].a);
 		Assert.Equal(pixels[3], result[3]);
 		Assert.Equal(pixels, Enumerable.Range(0, 4).Select(i => texture.GetPixel(i, 0)));
+		Assert.Equal(new Color(0.5f, 0, 0), anims.animations[0].sprites[1].texture.GetPixel(0, 0));
 	}
 
 	class FloatNear : IEqualityComparer<float> {

@@ -224,8 +224,10 @@ namespace UnityEngine {
 						o.destroyed = true;
 						objects.Remove(o);
 					}
+				} else if(obj is Component component) {
+					Remove(component);
 				} else {
-					Remove((Component)obj);
+					obj.destroyed = true;
 				}
 			}
 			Input.down.Clear();

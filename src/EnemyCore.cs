@@ -86,8 +86,8 @@ public class EnemyCore : CharacterCore {
 			}
 		} else {
 			Vector2 closestInfested = Vector2.positiveInfinity;
-			foreach(CharacterCore the in InfestationManager.infestedChars) {
-				Vector2 dir = the.transform.position - transform.position;
+			foreach(CharacterCore infested in InfestationManager.infestedChars) {
+				Vector2 dir = infested.transform.position - transform.position;
 				if(dir.magnitude < closestInfested.magnitude) {
 					closestInfested = dir;
 				}

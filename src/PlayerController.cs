@@ -5,7 +5,7 @@ using UnityEngine;
 /// gauge per whole unit.
 /// </summary>
 public class PlayerController : CharacterCore {
-	private const float TERMINAL_VELOCITY = 20;
+	private const float MAX_VISIBLE_TILES = 20;
 
 	private float debounceTimer = -1;
 
@@ -286,17 +286,17 @@ public class PlayerController : CharacterCore {
 		Camera overlay = GameObject.FindWithTag("OverlayCamera").GetComponent<Camera>();
 		Vector3 pos = transform.position;
 
-		// Picks the smallest whole zoom that shows at most 20 tiles (the TERMINAL_VELOCITY value)
+		// Picks the smallest whole zoom that shows at most MAX_VISIBLE_TILES (20) tiles
 		// vertically at 16 px per tile. For example, 1080 px gives 67.5 tiles at zoom 1 and 22.5
 		// at zoom 3, so zoom 4 gives 16.875 and orthographicSize 8.4375.
 		if(Screen.height != lastHeight) {
 			lastHeight = Screen.height;
 			float zoomWhole = 0f;
-			float width;
+			float visibleTiles;
 			do {
 				zoomWhole += 1;
-				width = Mathf.Floor(Screen.height / 16f / zoomWhole);
-			} while(width > TERMINAL_VELOCITY);
+				visibleTiles = Mathf.Floor(Screen.height / 16f / zoomWhole);
+			} while(visibleTiles > MAX_VISIBLE_TILES);
 			Camera.main.orthographicSize = (Screen.height / 16f / zoomWhole) / 2;
 			overlay.orthographicSize = Camera.main.orthographicSize;
 		}

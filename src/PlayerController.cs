@@ -276,15 +276,13 @@ public class PlayerController : CharacterCore {
 	}
 
 	public override Vector2 Move(Vector2 v) {
-		Vector2 nv = base.Move(v);
-		return nv;
+		return base.Move(v);
 	}
 
 	int lastHeight;
 
 	public void LateUpdate() {
 		Camera overlay = GameObject.FindWithTag("OverlayCamera").GetComponent<Camera>();
-		Vector3 pos = transform.position;
 
 		// Picks the smallest whole zoom that shows at most MAX_VISIBLE_TILES (20) tiles
 		// vertically at 16 px per tile. For example, 1080 px gives 67.5 tiles at zoom 1 and 22.5

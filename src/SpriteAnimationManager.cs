@@ -160,10 +160,10 @@ public class SpriteAnimationManager : MonoBehaviour
         float minLuma = 1f;
         float maxLuma = 0f;
 
-        float darkL, darkS, darkV, brightL, brightS, brightV, newL, newS, newV, l, s, v;
+        float darkH, darkS, darkV, brightH, brightS, brightV, newH, newS, newV, h, s, v;
 
-        Color.RGBToHSV(darkest, out darkL, out darkS, out darkV);
-        Color.RGBToHSV(brightest, out brightL, out brightS, out brightV);
+        Color.RGBToHSV(darkest, out darkH, out darkS, out darkV);
+        Color.RGBToHSV(brightest, out brightH, out brightS, out brightV);
 
         for (int row = 0; row < height; row++)
         {
@@ -171,7 +171,7 @@ public class SpriteAnimationManager : MonoBehaviour
             {
                 Color pixel = sprite.GetPixel(col, row);
                 if (pixel.a < 0.1) continue;
-                Color.RGBToHSV(pixel, out l, out s, out v);
+                Color.RGBToHSV(pixel, out h, out s, out v);
                 if (v < minLuma) minLuma = v;
                 if (v > maxLuma) maxLuma = v;
             }
@@ -194,15 +194,15 @@ public class SpriteAnimationManager : MonoBehaviour
                 }
                 else
                 {
-                    Color.RGBToHSV(pixel, out l, out s, out v);
+                    Color.RGBToHSV(pixel, out h, out s, out v);
                     // Normalises value into 0..1 across the sprite, e.g. min 0.2, max 0.8, v 0.5
                     // gives 0.5. Pixels with alpha between 0 and 0.1 were skipped for min/max, so
                     // they can fall outside 0..1; Lerp clamps them to the end colours.
                     luma = (v - minLuma) / range;
-                    newL = Mathf.Lerp(darkL, brightL, luma);
+                    newH = Mathf.Lerp(darkH, brightH, luma);
                     newS = Mathf.Lerp(darkS, brightS, luma);
                     newV = Mathf.Lerp(darkV, brightV, luma);
-                    Color newPixel = Color.HSVToRGB(newL, newS, newV);
+                    Color newPixel = Color.HSVToRGB(newH, newS, newV);
                     newPixel.a = pixel.a;
                     output.SetPixel(col, row, newPixel);
                 }

@@ -81,7 +81,7 @@ public class Hazard : EnemyCore
                 //  Character was hurt
                 if (c.hitBox.Overlaps(this.hitBox))
                 {
-                    Vector2 push = (Vector2)((c.transform.position - this.transform.position).normalized * (CharacterCore.PIXEL * 0.5f));
+                    Vector2 push = (c.transform.position - this.transform.position).normalized * (CharacterCore.PIXEL * 0.5f);
                     c.Move(push);
 
                     // Find a valid destination for the character

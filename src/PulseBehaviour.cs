@@ -74,7 +74,7 @@ public class PulseBehaviour : MonoBehaviour
 
             InfestationManager.Purge(purged);
             Vector2 blastLoc = (Vector2)(purged.transform.position) - new Vector2(0, .5f);
-            Hazard hazard = Instantiate<Hazard>(this.hazardPrefab, blastLoc, Quaternion.identity).GetComponent<Hazard>();
+            Hazard hazard = Instantiate<Hazard>(this.hazardPrefab, blastLoc, Quaternion.identity);
             hazard.trajectory = (blastLoc- (Vector2)this.transform.position).normalized * 4.0f;
             // Y is flipped before the throw, matching the negative-y map rows.
             hazard.trajectory.y *= -1;
